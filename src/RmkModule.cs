@@ -141,6 +141,12 @@ namespace Sage.PL.RMK.Module
       ));
     }
 
+    private void InitializeCommands()
+    {
+      foreach (var command in typeof(RmkUICommands).GetFields().Select(f => (RoutedUICommand)f.GetValue(null)))
+        shellNavigator.AddToCommandPanel(command, command == RmkUICommands.PreviewBillingPlan ? IsVisibleShowBillingPlanCommand : command == RmkUICommands.EditBillingPlan ? IsVisibleEditBillingPlanCommand : () => true);
+    }
+
     private void InitailizeCommandHandlers()
     {
       shellNavigator.RegisterCommand(RmkUICommands.RmkAccounts, RmkAccountsExecuted, CanExecuteRmkAccounts);

@@ -1,0 +1,6 @@
+namespace Sage.PL.RMK.ApplicationLayer.Enum;
+public enum RmkPlanComponent
+{
+  RmkPlanCreationComponent,
+  RmkPlanPreviewComponent
+}

@@ -1,0 +1,18 @@
+global using Prism.Mvvm;
+global using Sage.PL.Common.Interfaces;
+global using Sage.PL.FK.Api.BusinessLayer.BillingPlanDomainModel;
+global using Sage.PL.FK.Api.BusinessLayer.Entities.RMK;
+global using Sage.PL.FK.Api.BusinessLayer.Enums;
+global using Sage.PL.FK.Api.BusinessLayer.Extensions;
+global using Sage.PL.FK.Api.Interfaces.Repositories.BillingPlanDal;
+global using Sage.PL.FK.Api.ViewLayer.Interfaces.Commands;
+global using Sage.PL.RMK.ApplicationLayer.Commands;
+global using Sage.PL.RMK.ApplicationLayer.Enum;
+global using Sage.PL.RMK.ApplicationLayer.Interfaces;
+global using Sage.PL.RMK.ApplicationLayer.Utils;
+global using Sage.PL.RMK.ApplicationLayer.ViewModels;
+global using System;
+global using System.Collections.Generic;
+global using System.Linq;
+global using Unity;
+global using static Sage.PL.FK.Api.BusinessLayer.Enums.BillingPlanDimensioningStatus;
