@@ -48,7 +48,10 @@ public class BillingPlanRepository(FkDatabase db) : IBillingPlanRepository
   public void Save(BillingPlan plan)
   {
     if (!db.Plans.Any(p => p.Id.Equals(plan.Id)))
+    {
       plan.Number = db.Plans.Select(p => p.Number).DefaultIfEmpty().Max() + 1;
+      db.Plans.Add(plan);
+    }
     foreach (var installment in plan.Installments.Where(i => i.IsBilled && i.BillingDocumentId == null))
     {
       var record = new FkRecord { Id = db.Documents.SelectMany(d => d.Records).Select(r => r.Id).DefaultIfEmpty().Max() + 1, AccountNumber = plan.ParentAccountNumber, Side = plan.Side == Side.Wn ? Side.Ma : Side.Wn, Amount = installment.Amount };
@@ -58,7 +61,5 @@ public class BillingPlanRepository(FkDatabase db) : IBillingPlanRepository
       installment.BillingDocumentId = document.Id;
       installment.BillingDocumentYearId = year.Id;
     }
-    if (!db.Plans.Contains(plan))
-      db.Plans.Add(plan);
   }
 }

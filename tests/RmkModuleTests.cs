@@ -22,8 +22,8 @@ public class RmkModuleTests : IShowMessage
     container.RegisterInstance(db).RegisterInstance<IDateProvider>(db).RegisterInstance<IShowMessage>(this);
     var module = new RmkModule(container, null, this, host, host, host, db, db, db, host, host, NullLogger<RmkModule>.Instance, null);
     typeof(RmkModule).GetMethod("ConfigureContainer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(module, null);
-    container.Resolve<IAccountDataService>().SaveRmkAccounts(new[] { "640" });
-    master = container.Resolve<RmkMasterViewModel>();
+    Resolve<IAccountDataService>().SaveRmkAccounts(new[] { "640" });
+    master = Resolve<RmkMasterViewModel>();
   }
 
   private RmkPlanPreviewComponentViewModel Preview => master.RmkPlanPreviewComponentViewModel;

@@ -6,17 +6,8 @@ public class RmkModuleNavigator(IUnityContainer container) : IRmkModuleNavigator
 {
   public RmkMasterViewModel MasterViewModel { get; set; }
 
-  public void SwitchToRmkPlanPreviewView()
-  {
-    MasterViewModel.CurrentPlanComponent = RmkPlanComponent.RmkPlanPreviewComponent;
-    MasterViewModel.RmkPlanPreviewComponentViewModel.ReloadAsync();
-  }
-
-  public void SwitchToRmkPlanCreationView()
-  {
-    MasterViewModel.CurrentPlanComponent = RmkPlanComponent.RmkPlanCreationComponent;
-    MasterViewModel.RmkPlanCreationComponentViewModel.Reload();
-  }
+  public void SwitchToRmkPlanPreviewView() => SwitchTo(RmkPlanComponent.RmkPlanPreviewComponent);
+  public void SwitchToRmkPlanCreationView() => SwitchTo(RmkPlanComponent.RmkPlanCreationComponent);
 
   public void ShowConfigureRmkAccountsDialog()
   {
@@ -65,6 +56,12 @@ public class RmkModuleNavigator(IUnityContainer container) : IRmkModuleNavigator
       ReloadLists();
     }
     return result;
+  }
+
+  private void SwitchTo(RmkPlanComponent component)
+  {
+    MasterViewModel.CurrentPlanComponent = component;
+    ReloadLists();
   }
 
   private void ReloadLists()
