@@ -1,5 +1,4 @@
 namespace Sage.PL.RMK.ApplicationLayer.Commands;
-
 public class CreateBillingPlanCommand : IBusinessCommand
 {
   public BillingPlanCreationRecord CreationRecord { get; set; }

@@ -1,6 +1,5 @@
 using System.Windows.Input;
 namespace Sage.PL.RMK.ApplicationLayer.Commands;
-
 public static class RmkUICommands
 {
   public static readonly RoutedUICommand

@@ -1,6 +1,5 @@
 using Sage.PL.FK.Api.Interfaces.Services;
 namespace Sage.PL.RMK.ApplicationLayer.Services;
-
 public class CheckErrorsService : ICheckErrorsService
 {
   public IList<string> GetErrors(string documentName, DateTime documentDate, decimal amount, DateTime firstMonth, int months)

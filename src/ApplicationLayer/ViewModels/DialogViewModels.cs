@@ -1,5 +1,4 @@
 namespace Sage.PL.RMK.ApplicationLayer.ViewModels;
-
 public class BillingCreationViewModel(IBusinessCommandHandler<BillBillingPlanInstallmentPeriodCommand> billHandler) : BindableBase
 {
   public List<BillingPlanPreviewRecord> Plans { get; private set; }

@@ -1,5 +1,4 @@
 namespace Sage.PL.RMK.ViewLayer.Services;
-
 public class CheckErrorsUIService(ICheckErrorsService checkErrorsService, IShowMessage showMessage) : ICheckErrorsUIService
 {
   public bool Check(string documentName, DateTime documentDate, decimal amount, DateTime firstMonth, int months)

@@ -1,7 +1,6 @@
 using Sage.PL.RMK.ViewLayer.Views;
 using System.Windows;
 namespace Sage.PL.RMK.ViewLayer.Services;
-
 public class RmkModuleNavigator(IUnityContainer container) : IRmkModuleNavigator
 {
   public RmkMasterViewModel MasterViewModel { get; set; }

@@ -1,5 +1,4 @@
 namespace Sage.PL.RMK.ApplicationLayer.Commands.Decorators;
-
 public class BuisnessExceptionToMessageDecorator<TCommand>(IBusinessCommandHandler<TCommand> handler) : IBusinessCommandHandler<TCommand> where TCommand : IBusinessCommand
 {
   [Dependency]
