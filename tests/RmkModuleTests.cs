@@ -170,7 +170,8 @@ public class RmkModuleTests : IShowMessage
     Handle(new BillBillingPlanInstallmentPeriodCommand { Ids = new[] { confirmed, open }, Period = March });
     Handle(new BillBillingPlanInstallmentPeriodCommand { Ids = new[] { confirmed }, Period = March });
     Handle(new UnlockBillingPlansCommand { Ids = new[] { confirmed } });
-    Assert.Equal((7, 2, true, 24), (errors.Count, db.Plans.Count, Plan.IsConfirmed, db.Plans.Sum(p => p.Installments.Count)));
+    Assert.Equal(new[] { 1, 2, 1, 1, 2, 1, 1 }, errors.Select(e => e.Split('\n').Length));
+    Assert.Equal((2, true, 24), (db.Plans.Count, Plan.IsConfirmed, db.Plans.Sum(p => p.Installments.Count)));
     Assert.Single(db.Plans.SelectMany(p => p.Installments), i => i.IsBilled);
   }
 
