@@ -388,7 +388,7 @@ namespace Sage.PL.RMK.Module
           if (vm.RmkPlanPreviewComponentViewModel?.PlanDetailsSelected?.Count > 0)
           {
             var confirmed = vm.RmkPlanPreviewComponentViewModel.PlanDetailsSelected.Where(p => (p.IsConfirmed.HasValue && p.Id != null));
-            if (confirmed != null)
+            if (confirmed.Any())
             {
               // A single row, or any mode other than edit, opens the unit dialog for the first row
               // only. Several rows in edit mode open the group dialog instead.
