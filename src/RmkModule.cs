@@ -620,7 +620,7 @@ namespace Sage.PL.RMK.Module
         if (billingCost != null && billingCost.IsBilled)
         {
           recordId = billingCost.BillingDocumentId;
-          yearRecordId = (short)billingCost.BillingDocumentYearId.Value;
+          yearRecordId = billingCost.BillingDocumentYearId.Value;
         }
         else
         {
@@ -685,7 +685,7 @@ namespace Sage.PL.RMK.Module
       // March. Only when every row has no unbilled month does it fall back to the first row's
       // FirstMonth. An empty selection gives null.
       var selectedStartDate = selectedPlanLines.Any() ? selectedPlanLines.Min(p => p.FirstUnbilledMonth)
-        ?? selectedPlanLines[0].FirstMonth : (DateTime?)null;
+        ?? selectedPlanLines[0].FirstMonth : null;
 
       // The preview list is reloaded only when the dialog returns true. False or null leaves it
       // unchanged.
