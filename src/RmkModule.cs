@@ -192,20 +192,14 @@ namespace Sage.PL.RMK.Module
 
     private bool IsVisibleShowBillingPlanCommand()
     {
-      var result = false;
       // This relies on the enum's numeric order: Default and ForViewPlan both count as below
       // ForEditPlan.
-      if (PanelMode < CommandPanelMode.ForEditPlan)
-        result = true;
-      return result;
+      return PanelMode < CommandPanelMode.ForEditPlan;
     }
 
     private bool IsVisibleEditBillingPlanCommand()
     {
-      var result = false;
-      if (PanelMode == CommandPanelMode.ForEditPlan)
-        result = true;
-      return result;
+      return PanelMode == CommandPanelMode.ForEditPlan;
     }
 
     /// <summary>
