@@ -412,9 +412,9 @@ namespace Sage.PL.RMK.Module
                 {
                   // For a non-Guid Id, a failed parse leaves 0, which is then passed to the
                   // dialog.
-                  var guid = 0;
-                  int.TryParse(plan.Id, out guid);
-                  rmkModuleNavigator.ShowUnitBillingPlanDialog(BillingPlanId.ForBillingPlanWithCreationDocumentOfValue((int)plan.DocumentId, (int)plan.RecordId, (short)plan.DocumentYearId), guid, preview);
+                  var number = 0;
+                  int.TryParse(plan.Id, out number);
+                  rmkModuleNavigator.ShowUnitBillingPlanDialog(BillingPlanId.ForBillingPlanWithCreationDocumentOfValue((int)plan.DocumentId, (int)plan.RecordId, (short)plan.DocumentYearId), number, preview);
                 }
               }
               else
