@@ -5,8 +5,17 @@ public class RmkModuleNavigator(IUnityContainer container) : IRmkModuleNavigator
 {
   public RmkMasterViewModel MasterViewModel { get; set; }
 
-  public void SwitchToRmkPlanPreviewView() => SwitchTo(RmkPlanComponent.RmkPlanPreviewComponent);
-  public void SwitchToRmkPlanCreationView() => SwitchTo(RmkPlanComponent.RmkPlanCreationComponent);
+  public void SwitchToRmkPlanPreviewView()
+  {
+    MasterViewModel.CurrentPlanComponent = RmkPlanComponent.RmkPlanPreviewComponent;
+    MasterViewModel.RmkPlanPreviewComponentViewModel.ReloadAsync();
+  }
+
+  public void SwitchToRmkPlanCreationView()
+  {
+    MasterViewModel.CurrentPlanComponent = RmkPlanComponent.RmkPlanCreationComponent;
+    MasterViewModel.RmkPlanCreationComponentViewModel.Reload();
+  }
 
   public void ShowConfigureRmkAccountsDialog()
   {
@@ -55,12 +64,6 @@ public class RmkModuleNavigator(IUnityContainer container) : IRmkModuleNavigator
       ReloadLists();
     }
     return result;
-  }
-
-  private void SwitchTo(RmkPlanComponent component)
-  {
-    MasterViewModel.CurrentPlanComponent = component;
-    ReloadLists();
   }
 
   private void ReloadLists()
